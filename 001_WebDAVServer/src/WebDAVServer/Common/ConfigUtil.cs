@@ -1,0 +1,7 @@
+namespace Galsatix.WebDAV.Common
+{
+	internal class ConfigUtil
+	{
+		private const string EDVDAV_CONFIG_SECTION = "EdvDavConfiguration";
+	}
+}

@@ -1,0 +1,50 @@
+using System.IO;
+using System.Text;
+
+namespace Galsatix.WebDAV.Common
+{
+	internal class IOUtil
+	{
+		public static string ReadStringFromStream(Stream inputStream)
+		{
+			return ReadStringFromStream(inputStream, null);
+		}
+
+		public static string ReadStringFromStream(Stream inputStream, Encoding encoding)
+		{
+			AssertionUtil.AssertNotNull(inputStream, "An inputStream is required.");
+			StreamReader reader = encoding == null ? new StreamReader(inputStream) : new StreamReader(inputStream, encoding);
+			string str = reader.ReadToEnd();
+			return str;
+		}
+
+		public static byte[] ReadBytesFromStream(Stream inputStream)
+		{
+			AssertionUtil.AssertNotNull(inputStream, "An inputStream is required.");
+			long totalLength = inputStream.Length;
+			if (totalLength == 0) return new byte[0];
+			byte[] bytes = new byte[totalLength];
+			int bytesRead = inputStream.Read(bytes, 0, bytes.Length);
+			int bytesOffset = bytesRead;
+			while (bytesRead > 0)
+			{
+				bytesRead = inputStream.Read(bytes, bytesOffset, bytes.Length - bytesOffset);
+				bytesOffset += bytesRead;
+			}
+			return bytes;
+		}
+
+		public static void WriteStringToStream(Stream outputStream, string str)
+		{
+			WriteStringToStream(outputStream, str, null);
+		}
+
+		public static void WriteStringToStream(Stream outputStream, string str, Encoding encoding)
+		{
+			AssertionUtil.AssertNotNull(outputStream, "An outputStream is required.");
+			AssertionUtil.AssertNotNull(str, "A str is required.");
+			byte[] bytes = encoding == null ? Encoding.UTF8.GetBytes(str) : encoding.GetBytes(str);
+			outputStream.Write(bytes, 0, bytes.Length);
+		}
+	}
+}
