@@ -29,7 +29,7 @@ namespace Galsatix.WebDAV
         /// <summary>
         /// Initializes a new instance of the ResourceProperty class with the given name, value and properties.
         /// </summary>
-        public ResourceProperty(string name, string ns, string value, ResourceProperty[] properties)
+        public ResourceProperty(string name, string ns, string value, params ResourceProperty[] properties)
         {
             this.Name = name;
             this.Value = value;

@@ -3,7 +3,7 @@ using Galsatix.WebDAV;
 
 namespace Galsatix.WebDAV.Common
 {
-	internal class HttpUtil
+	internal partial class HttpUtil
 	{
 		public static string GetHttpStatusMessage(int httpStatusCode)
 		{
@@ -198,12 +198,6 @@ namespace Galsatix.WebDAV.Common
 					throw new Exception("Unknown http status code: " + httpStatusCode);
 				}
 			}
-		}
-
-		public static string AppendPathToUrl(string url, string[] path)
-		{
-			if (ArrayUtil.GetSubArray(path, 0, path.Length - 1).Length != 0) url = AppendPathToUrl(url, (string[])ArrayUtil.GetSubArray(path, 0, path.Length - 1));
-			return url + "/" + path[path.Length - 1];
 		}
 	}
 }

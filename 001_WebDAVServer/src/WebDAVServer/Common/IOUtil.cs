@@ -3,7 +3,7 @@ using System.Text;
 
 namespace Galsatix.WebDAV.Common
 {
-	internal class IOUtil
+	internal partial class IOUtil
 	{
 		public static string ReadStringFromStream(Stream inputStream)
 		{
@@ -16,22 +16,6 @@ namespace Galsatix.WebDAV.Common
 			StreamReader reader = encoding == null ? new StreamReader(inputStream) : new StreamReader(inputStream, encoding);
 			string str = reader.ReadToEnd();
 			return str;
-		}
-
-		public static byte[] ReadBytesFromStream(Stream inputStream)
-		{
-			AssertionUtil.AssertNotNull(inputStream, "An inputStream is required.");
-			long totalLength = inputStream.Length;
-			if (totalLength == 0) return new byte[0];
-			byte[] bytes = new byte[totalLength];
-			int bytesRead = inputStream.Read(bytes, 0, bytes.Length);
-			int bytesOffset = bytesRead;
-			while (bytesRead > 0)
-			{
-				bytesRead = inputStream.Read(bytes, bytesOffset, bytes.Length - bytesOffset);
-				bytesOffset += bytesRead;
-			}
-			return bytes;
 		}
 
 		public static void WriteStringToStream(Stream outputStream, string str)

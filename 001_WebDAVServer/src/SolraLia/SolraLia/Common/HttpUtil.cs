@@ -7,7 +7,7 @@ namespace Galsatix.WebDAV.Common
 	/// <summary>
 	/// This class provides http util logic.
 	/// </summary>
-	internal class HttpUtil
+	internal partial class HttpUtil
 	{
 		#region http status codes
 		public const int HTTP_STATUS_CODE_CONINUE = 100;
@@ -218,21 +218,6 @@ namespace Galsatix.WebDAV.Common
 				}
 			}
 			return url;
-		}
-
-		/// <summary>
-		/// Simple get method to access http statuses.
-		/// <param name="httpStatusCode">
-		/// A http status code.</param>
-		/// </summary>
-		/// <returns>The status message</returns>
-		public static string GetHttpStatusMessage(int httpStatusCode)
-		{
-			if (!statusMessages.ContainsKey(httpStatusCode))
-			{
-				throw new ArgumentException("Unknown HttpStatusCode=[" + httpStatusCode + "].");
-			}
-			return httpStatusCode + " " + (string) statusMessages[httpStatusCode];
 		}
 
 		/// <summary>

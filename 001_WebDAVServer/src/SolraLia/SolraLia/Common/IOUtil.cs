@@ -7,7 +7,7 @@ namespace Galsatix.WebDAV.Common
 	/// <summary>
 	/// This class provides io utility functions.
 	/// </summary>
-	internal class IOUtil
+	internal partial class IOUtil
 	{
 		#region streams
 
@@ -35,23 +35,6 @@ namespace Galsatix.WebDAV.Common
 		}
 
 		/// <summary>
-		/// This method reads a utf8 string from a stream.
-		/// </summary>
-		/// <param name="stream">The stream</param>
-		/// <returns>The string</returns>
-		public static string ReadStringFromStream(Stream stream)
-		{
-			AssertionUtil.AssertNotNull(stream, "A stream is required.");
-			AssertionUtil.Assert(stream.CanRead, "A readable stream is required.");
-
-			using (StreamReader reader = new StreamReader(stream))
-			{
-				// reader.CurrentEncoding should return UTF8 encoding provided the stream contained the correct BOM
-				return reader.ReadToEnd();
-			}
-		}
-
-		/// <summary>
 		/// This method writes bytes to a stream.
 		/// </summary>
 		/// <param name="stream">The stream</param>
@@ -67,22 +50,6 @@ namespace Galsatix.WebDAV.Common
             }
 		}
 
-		/// <summary>
-		/// This method writes a utf8 string to a stream.
-		/// </summary>
-		/// <param name="stream">The stream</param>
-		/// <param name="content">The string</param>
-		public static void WriteStringToStream(Stream stream, string content)
-		{
-			AssertionUtil.AssertNotNull(stream, "A stream is required.");
-			AssertionUtil.Assert(stream.CanWrite, "A writeable stream is required.");
-
-			using (StreamWriter writer = new StreamWriter(stream))
-			{
-                // writer.Encoding is UTF8 per default
-                writer.Write(content);
-			}
-		}
 		#endregion
 
 		/// <summary>
