@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Web;
+using System.Xml;
 using Galsatix.WebDAV.Commands;
 using SqlWebDAV;
 using stub::System.Data.SqlClient;
@@ -59,14 +60,9 @@ namespace Galsatix.WebDAV.Tests
 		}
 
 		/// <summary>
-		/// Sends a request with a text body; each header is given as "Name: value".
+		/// Sends a request as the engine runs it behind the licence check; each header is given as "Name: value".
 		/// </summary>
 		protected DavWorkerRequest Send(string method, string path, string body, params string[] headers)
-		{
-			return Send(method, path, body == null ? null : Encoding.UTF8.GetBytes(body), headers);
-		}
-
-		protected DavWorkerRequest Send(string method, string path, byte[] body, params string[] headers)
 		{
 			Dictionary<string, string> headerValues = new Dictionary<string, string>();
 			foreach (string header in headers)
@@ -74,13 +70,41 @@ namespace Galsatix.WebDAV.Tests
 				int colon = header.IndexOf(':');
 				headerValues[header.Substring(0, colon)] = header.Substring(colon + 1).Trim();
 			}
-			DavWorkerRequest request = new DavWorkerRequest(AppPath, method, path, body, headerValues);
+			DavWorkerRequest request = new DavWorkerRequest(AppPath, method, path, body == null ? null : Encoding.UTF8.GetBytes(body), headerValues);
 			HttpContext context = new HttpContext(request);
 			HttpContext.Current = context;
 			Response response = CommandFactory.CreateCommand(Engine, context).Execute(context, Engine);
 			context.Response.Flush();
 			request.Status = response.HttpStatusCode;
 			return request;
+		}
+
+		/// <summary>
+		/// Selects from an XML response body, with the prefix d for DAV:.
+		/// </summary>
+		protected static XmlNodeList Select(DavWorkerRequest response, string xpath)
+		{
+			XmlDocument document = new XmlDocument();
+			document.LoadXml(response.BodyText);
+			XmlNamespaceManager namespaces = new XmlNamespaceManager(document.NameTable);
+			namespaces.AddNamespace("d", "DAV:");
+			return document.SelectNodes(xpath, namespaces);
+		}
+
+		protected static string LockInfo(string scope, string owner)
+		{
+			return "<?xml version=\"1.0\"?><D:lockinfo xmlns:D=\"DAV:\"><D:lockscope><D:" + scope + "/></D:lockscope>"
+				+ "<D:locktype><D:write/></D:locktype><D:owner>" + owner + "</D:owner></D:lockinfo>";
+		}
+
+		/// <summary>
+		/// Locks the path and returns its If header.
+		/// </summary>
+		protected string Lock(string path, string scope, params string[] headers)
+		{
+			DavWorkerRequest response = Send("LOCK", path, LockInfo(scope, "me"), headers);
+			Assert.Equal(200, response.Status);
+			return "If: (" + response.Headers["Lock-Token"] + ")";
 		}
 	}
 }

@@ -583,7 +583,7 @@ namespace Galsatix.WebDAV.Commands
 					}
 					else if (StringUtil.IsEqual(LIVE_PROPERTY_GETLASTMODIFIED, propertyElement.LocalName))
 					{
-						resource.Created = DateUtil.ParseISODate(propertyElement.InnerXml);
+						resource.Modified = DateUtil.ParseISODate(propertyElement.InnerXml);
 					}
 					else
 					{

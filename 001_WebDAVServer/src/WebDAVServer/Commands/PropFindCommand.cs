@@ -82,7 +82,7 @@ namespace Galsatix.WebDAV.Commands
 				// write properties to response
 				foreach (ResourceProperty property in props)
 				{
-					if (allprops != null) xw.WriteElementString(property.Name, property.Namespace);
+					if (allprops != null) xw.WriteElementString(property.Name, property.Namespace, null);
 					else
 					{
 						// name not asked for, skip it
