@@ -30,11 +30,12 @@ namespace Galsatix.WebDAV.Tests
 		}
 
 		[Fact]
-		public void LockConflictsAndBadRequests()
+		public void SharedLocksGoTogetherAndConflictsAndBadRequestsAreRefused()
 		{
 			Send("PUT", "/a.txt", "abc");
+			Assert.Equal("shared", Select(Send("LOCK", "/a.txt", LockInfo("shared", "Ann")), "//d:lockscope/*")[0].LocalName);
 			Lock("/a.txt", "shared");
-			Lock("/a.txt", "shared");
+			Assert.Equal(2, Select(Send("PROPFIND", "/a.txt", null), "//d:lockdiscovery/d:activelock/d:lockscope/d:shared").Count);
 			Assert.Equal(423, Send("LOCK", "/a.txt", LockInfo("exclusive", "Bob")).Status);
 			Send("PUT", "/b.txt", "abc");
 			Lock("/b.txt", "exclusive");

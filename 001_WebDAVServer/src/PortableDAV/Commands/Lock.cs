@@ -184,7 +184,7 @@ namespace Galsatix.WebDAV.Commands
 			responseXml.WriteElementString("write", XML_DAV_NS, null);
 			responseXml.WriteEndElement(); // locktype
 			responseXml.WriteStartElement("lockscope", XML_DAV_NS);
-			responseXml.WriteElementString("exclusive", XML_DAV_NS, null);
+			responseXml.WriteElementString(resourceLock.Exclusive ? "exclusive" : "shared", XML_DAV_NS, null);
 			responseXml.WriteEndElement(); // lockscope
 			responseXml.WriteStartElement("depth", XML_DAV_NS);
 			responseXml.WriteValue(resourceLock.Deep ? "Infinity" : "0");

@@ -62,7 +62,10 @@ namespace Galsatix.WebDAV.Commands
 						{
 							ResourceProperty activelock = new ResourceProperty("activelock", XML_DAV_NS);
 							activelock.Properties = new ResourceProperty[] {new ResourceProperty("locktype", XML_DAV_NS, null, new ResourceProperty("write", XML_DAV_NS)), new ResourceProperty("lockscope", XML_DAV_NS, null, new ResourceProperty(resLock.Exclusive ? "exclusive" : "shared", XML_DAV_NS)), new ResourceProperty("depth", XML_DAV_NS, resLock.Deep ? DEPTH_INFINITY : "0"), new ResourceProperty("owner", XML_DAV_NS, resLock.Owner), new ResourceProperty("timeout", XML_DAV_NS, "Second-" + resLock.Timeout), new ResourceProperty("locktoken", XML_DAV_NS, null, new ResourceProperty("href", XML_DAV_NS, "opaquelocktoken:" + resLock.Token)), new ResourceProperty("lockroot", XML_DAV_NS, null, new ResourceProperty("href", XML_DAV_NS, HttpUtil.AppendPathToUrl(RepositoryUrl, resLock.ResourcePath)))};
-							property.Properties = new ResourceProperty[] {activelock};
+							ResourceProperty[] activelocks = new ResourceProperty[property.Properties.Length + 1];
+							property.Properties.CopyTo(activelocks, 0);
+							activelocks[property.Properties.Length] = activelock;
+							property.Properties = activelocks;
 						}
 					}
 					else if (res is FolderResource)
