@@ -21,12 +21,14 @@ namespace Galsatix.WebDAV.Tests
 	/// </summary>
 	public abstract class DavTest : IDisposable
 	{
-		protected static readonly string AppPath = NewFolder();
+		protected static readonly string AppPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "app") + Path.DirectorySeparatorChar;
 		protected readonly string DataPath = NewFolder();
 		protected SqlWebDAVEngine Engine = new SqlWebDAVEngine();
 
 		static DavTest()
 		{
+			if (Directory.Exists(AppPath)) Directory.Delete(AppPath, true);
+			Directory.CreateDirectory(AppPath);
 			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web.config"), AppPath + "web.config");
 			AppDomain.CurrentDomain.SetData(".appPath", AppPath);
 			AppDomain.CurrentDomain.SetData(".appVPath", "/");
