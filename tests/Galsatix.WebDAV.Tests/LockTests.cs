@@ -15,7 +15,7 @@ namespace Galsatix.WebDAV.Tests
 			Assert.Equal("Ann", Select(response, "/d:prop/d:lockdiscovery/d:activelock/d:owner")[0].InnerText);
 			Assert.Equal("Second-60", Select(response, "//d:activelock/d:timeout")[0].InnerText);
 			Assert.Equal("0", Select(response, "//d:activelock/d:depth")[0].InnerText);
-			Assert.Equal("opaquelocktoken:" + response.Headers["Lock-Token"].Trim('<', '>').Substring(16), Select(response, "//d:locktoken/d:href")[0].InnerText);
+			Assert.Equal(response.Headers["Lock-Token"].Trim('<', '>'), Select(response, "//d:locktoken/d:href")[0].InnerText);
 
 			DavWorkerRequest discovery = Send("PROPFIND", "/a.txt", null);
 			Assert.Equal("Ann", Select(discovery, "//d:lockdiscovery/d:activelock/d:owner")[0].InnerText);
@@ -86,10 +86,10 @@ namespace Galsatix.WebDAV.Tests
 		{
 			Send("PUT", "/a.txt", "abc");
 			Send("PUT", "/b.txt", "abc");
-			string token = Lock("/a.txt", "exclusive").Substring(4);
+			string lockToken = "Lock-Token: " + Lock("/a.txt", "exclusive").Substring(4).Trim('(', ')');
 			Assert.Equal(400, Send("UNLOCK", "/a.txt", null).Status);
-			Assert.Equal(412, Send("UNLOCK", "/b.txt", null, "Lock-Token: " + token.Trim('(', ')')).Status);
-			Assert.Equal(204, Send("UNLOCK", "/a.txt", null, "Lock-Token: " + token.Trim('(', ')')).Status);
+			Assert.Equal(412, Send("UNLOCK", "/b.txt", null, lockToken).Status);
+			Assert.Equal(204, Send("UNLOCK", "/a.txt", null, lockToken).Status);
 			Assert.Equal(201, Send("PUT", "/a.txt", "new").Status);
 		}
 

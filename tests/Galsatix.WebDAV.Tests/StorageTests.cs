@@ -26,7 +26,7 @@ namespace Galsatix.WebDAV.Tests
 			Assert.Equal(3, Select(Send("PROPFIND", "/", null, "Depth: infinity"), "//d:response").Count);
 			Assert.Equal("me", Select(Send("PROPFIND", "/f", null, "Depth: 0"), "//d:activelock/d:owner")[0].InnerText);
 			Assert.Equal(423, Send("PUT", "/f/a.bin", "new").Status);
-			Assert.Equal(204, Send("UNLOCK", "/f", null, "Lock-Token: " + ifHeader.Substring(5).Trim('(', ')')).Status);
+			Assert.Equal(204, Send("UNLOCK", "/f", null, "Lock-Token: " + ifHeader.Substring(4).Trim('(', ')')).Status);
 		}
 
 		[Fact]
