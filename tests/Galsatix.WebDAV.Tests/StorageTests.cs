@@ -22,9 +22,10 @@ namespace Galsatix.WebDAV.Tests
 			DavWorkerRequest get = Send("GET", "/f/a.bin", null);
 			Assert.Equal("\u0000\u00ff\u0001", get.BodyText);
 			Assert.StartsWith("application/x-test", get.Headers["Content-Type"]);
-			Assert.Equal("1", Select(Send("PROPFIND", "/f", null, "Depth: 0"), "//*[local-name()='a']")[0].InnerText);
+			DavWorkerRequest folder = Send("PROPFIND", "/f", null, "Depth: 0");
+			Assert.Equal("1", Select(folder, "//*[local-name()='a']")[0].InnerText);
+			Assert.Equal("me", Select(folder, "//d:activelock/d:owner")[0].InnerText);
 			Assert.Equal(3, Select(Send("PROPFIND", "/", null, "Depth: infinity"), "//d:response").Count);
-			Assert.Equal("me", Select(Send("PROPFIND", "/f", null, "Depth: 0"), "//d:activelock/d:owner")[0].InnerText);
 			Assert.Equal(423, Send("PUT", "/f/a.bin", "new").Status);
 			Assert.Equal(204, Send("UNLOCK", "/f", null, "Lock-Token: " + ifHeader.Substring(4).Trim('(', ')')).Status);
 		}
