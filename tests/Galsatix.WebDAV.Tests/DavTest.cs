@@ -23,7 +23,7 @@ namespace Galsatix.WebDAV.Tests
 	{
 		protected static readonly string AppPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "app") + Path.DirectorySeparatorChar;
 		protected readonly string DataPath = NewFolder();
-		protected SqlWebDAVEngine Engine = new SqlWebDAVEngine();
+		protected WebDAVEngine Engine = new SqlWebDAVEngine();
 
 		static DavTest()
 		{

@@ -21,13 +21,18 @@ namespace Galsatix.WebDAV.Tests
 			Assert.Equal(200, get.Status);
 			Assert.Equal("hello", get.BodyText);
 			Assert.StartsWith("text/x-test", get.Headers["Content-Type"]);
+
+			// The host hands on the path decoded: it is not decoded again.
+			Send("PUT", "/a+b%41.txt", "plus");
+			Assert.Equal("plus", Send("GET", "/a+b%41.txt", null).BodyText);
+			Assert.Equal(404, Send("GET", "/a bA.txt", null).Status);
 		}
 
 		[Fact]
 		public void PutTakesTheTypeFromTheExtensionAndOverwrites()
 		{
 			Send("PUT", "/a.PNG", "first", "Content-Type: image/gif");
-			Assert.Equal(201, Send("PUT", "/a.PNG", "second").Status);
+			Assert.Equal(204, Send("PUT", "/a.PNG", "second").Status);
 			DavWorkerRequest get = Send("GET", "/a.PNG", null);
 			Assert.Equal("second", get.BodyText);
 			Assert.StartsWith("image/png", get.Headers["Content-Type"]);

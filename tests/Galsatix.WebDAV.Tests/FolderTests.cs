@@ -44,6 +44,8 @@ namespace Galsatix.WebDAV.Tests
 			Send("PUT", "/a/a.txt", "A2");
 			Assert.Equal(204, Send("COPY", "/a/a.txt", null, To + "/b/a.txt").Status);
 			Assert.Equal("A2", Send("GET", "/b/a.txt", null).BodyText);
+			Assert.Equal(201, Send("COPY", "/a/a.txt", null, To + "/b/c+d%25.txt").Status);
+			Assert.Equal("c+d%.txt", Select(Send("PROPFIND", "/b/c+d%.txt", null), "//d:displayname")[0].InnerText);
 		}
 
 		[Fact]
@@ -52,6 +54,7 @@ namespace Galsatix.WebDAV.Tests
 			MakeTree();
 			Assert.Equal(400, Send("COPY", "/a/a.txt", null).Status);
 			Assert.Equal(403, Send("COPY", "/a/a.txt", null, To + "/a/a.txt").Status);
+			Assert.Equal(403, Send("COPY", "/a", null, To + "/a/s/b").Status);
 			Assert.Equal(400, Send("COPY", "/a/a.txt", null, To + "/").Status);
 			Assert.Equal(404, Send("COPY", "/missing.txt", null, To + "/b.txt").Status);
 			Assert.Equal(409, Send("COPY", "/a/a.txt", null, To + "/missing/a.txt").Status);
@@ -63,6 +66,8 @@ namespace Galsatix.WebDAV.Tests
 		public void MoveMovesAFolderTreeAndTheSourceIsGone()
 		{
 			MakeTree();
+			Assert.Equal(403, Send("MOVE", "/a", null, To + "/a/s/b").Status);
+			Assert.Equal("S", Send("GET", "/a/s/s.txt", null).BodyText);
 			Assert.Equal(201, Send("MOVE", "/a", null, To + "/b").Status);
 			Assert.Equal("S", Send("GET", "/b/s/s.txt", null).BodyText);
 			Assert.Equal(404, Send("PROPFIND", "/a", null).Status);

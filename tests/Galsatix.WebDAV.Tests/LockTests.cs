@@ -90,7 +90,7 @@ namespace Galsatix.WebDAV.Tests
 			Assert.Equal(400, Send("UNLOCK", "/a.txt", null).Status);
 			Assert.Equal(412, Send("UNLOCK", "/b.txt", null, lockToken).Status);
 			Assert.Equal(204, Send("UNLOCK", "/a.txt", null, lockToken).Status);
-			Assert.Equal(201, Send("PUT", "/a.txt", "new").Status);
+			Assert.Equal(204, Send("PUT", "/a.txt", "new").Status);
 		}
 
 		[Fact]
@@ -110,7 +110,7 @@ namespace Galsatix.WebDAV.Tests
 			Assert.Equal(423, Send("PUT", "/a.txt", "new", "If: (<opaquelocktoken:another>)").Status);
 			Assert.Equal("abc", Send("GET", "/a.txt", null).BodyText);
 
-			Assert.Equal(201, Send("PUT", "/a.txt", "new", ifHeader).Status);
+			Assert.Equal(204, Send("PUT", "/a.txt", "new", ifHeader).Status);
 			Assert.Equal(200, Send("PROPPATCH", "/a.txt", Prop, ifHeader).Status);
 			Assert.Equal(204, Send("DELETE", "/a.txt", null, ifHeader).Status);
 		}
@@ -142,7 +142,7 @@ namespace Galsatix.WebDAV.Tests
 			Engine.UpdateLock(new ResourceLock(new[] {"a.txt"}, "old", "Ann", false, true, 60, DateTime.Now.AddSeconds(-1)));
 			Assert.Single(Engine.GetLocks(new[] {"a.txt"}));
 
-			Assert.Equal(201, Send("PUT", "/a.txt", "new").Status);
+			Assert.Equal(204, Send("PUT", "/a.txt", "new").Status);
 			Assert.Empty(Engine.GetLocks(new[] {"a.txt"}));
 			Assert.Empty(Select(Send("PROPFIND", "/a.txt", null), "//d:activelock"));
 		}

@@ -1,5 +1,7 @@
 using System;
+using System.Web;
 using System.Xml;
+using SqlWebDAV;
 using Xunit;
 
 namespace Galsatix.WebDAV.Tests
@@ -73,18 +75,58 @@ namespace Galsatix.WebDAV.Tests
 		public void PropPatchSetsAndRemovesStoredPropertiesAndTheDates()
 		{
 			Send("PUT", "/a.txt", "abc");
-			Assert.Equal(200, Patch("/a.txt", "<z:author>Ann</z:author><z:ignored>x</z:ignored>").Status);
+			Assert.Equal(200, Patch("/a.txt", "<z:author>Ann</z:author><z:editor>Eve</z:editor>").Status);
 			Assert.Equal(200, Patch("/a.txt", "<z:author>Bob</z:author>").Status);
-			Assert.Equal("Bob", Value(Send("PROPFIND", "/a.txt", null), "author"));
+			DavWorkerRequest stored = Send("PROPFIND", "/a.txt", null);
+			Assert.Equal("Bob", Value(stored, "author"));
+			Assert.Equal("Eve", Value(stored, "editor"));
 
-			Assert.Equal(200, Patch("/a.txt", "<D:creationdate>2001-02-03T04:05:06</D:creationdate>").Status);
-			Assert.Equal(200, Patch("/a.txt", "<D:getlastmodified>2002-03-04T05:06:07</D:getlastmodified>").Status);
-			DavWorkerRequest dates = Send("PROPFIND", "/a.txt", null);
-			Assert.Equal("2001-02-03T04:05:06", Value(dates, "creationdate"));
-			Assert.Equal(new DateTime(2002, 3, 4, 5, 6, 7, DateTimeKind.Utc).ToLocalTime().ToString("r"), Value(dates, "getlastmodified"));
+			// getlastmodified is an HTTP date, in GMT on a server in any zone.
+			string zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				Assert.Equal(200, Patch("/a.txt", "<D:creationdate>2001-02-03T04:05:06</D:creationdate>").Status);
+				Assert.Equal(200, Patch("/a.txt", "<D:getlastmodified>Mon, 04 Mar 2002 05:06:07 GMT</D:getlastmodified>").Status);
+				DavWorkerRequest dates = Send("PROPFIND", "/a.txt", null);
+				Assert.Equal("2001-02-03T04:05:06", Value(dates, "creationdate"));
+				Assert.Equal("Mon, 04 Mar 2002 05:06:07 GMT", Value(dates, "getlastmodified"));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
 			Assert.Equal("abc", Send("GET", "/a.txt", null).BodyText);
 
-			Assert.Equal(200, Send("PROPPATCH", "/a.txt", "<D:propertyupdate xmlns:D=\"DAV:\" xmlns:z=\"urn:z\"><D:remove><D:prop><z:author/></D:prop></D:remove></D:propertyupdate>").Status);
+			Assert.Equal(200, Send("PROPPATCH", "/a.txt", "<D:propertyupdate xmlns:D=\"DAV:\" xmlns:z=\"urn:z\"><D:remove><D:prop><z:author/><z:editor/></D:prop></D:remove></D:propertyupdate>").Status);
+			DavWorkerRequest removed = Send("PROPFIND", "/a.txt", null);
+			Assert.Null(Value(removed, "author"));
+			Assert.Null(Value(removed, "editor"));
+		}
+
+		/// <summary>
+		/// The SqlWebDAVEngine's storage without update access.
+		/// </summary>
+		private class NoUpdateEngine : WebDAVEngine
+		{
+			private readonly WebDAVEngine store = new SqlWebDAVEngine();
+			public override Resource GetResource(string[] resourcePath) { return store.GetResource(resourcePath); }
+			public override void UpdateResource(Resource resource) { store.UpdateResource(resource); }
+			public override void DeleteResource(Resource resource) { store.DeleteResource(resource); }
+			public override ResourceLock[] GetLocks(string[] resourcePath) { return store.GetLocks(resourcePath); }
+			public override void UpdateLock(ResourceLock resourceLock) { store.UpdateLock(resourceLock); }
+			public override void DeleteLock(ResourceLock resourceLock) { store.DeleteLock(resourceLock); }
+			public override bool HasResourceAccess(HttpContext httpContext, Resource resource, ResourceAccess resourceAccess) { return resourceAccess != ResourceAccess.Update; }
+		}
+
+		[Fact]
+		public void PropPatchNeedsUpdateAccess()
+		{
+			Send("PUT", "/a.txt", "abc");
+			Engine = new NoUpdateEngine();
+			Assert.Equal(403, Patch("/a.txt", "<z:author>Ann</z:author>").Status);
 			Assert.Null(Value(Send("PROPFIND", "/a.txt", null), "author"));
 		}
 

@@ -146,9 +146,6 @@ namespace Galsatix.WebDAV.Commands
 				path = StringUtil.StripFromEnd(path, "/");
 				path = StringUtil.StripFromStart(path, "/");
 
-				// Url decode
-				path = HttpUtility.UrlDecode(path);
-
 				return (String.IsNullOrEmpty(path))
 				       	? new string[]{}
 				       	: path.Split('/');
@@ -180,7 +177,7 @@ namespace Galsatix.WebDAV.Commands
 						path = StringUtil.StripFromStart(path, "/");
 
 						// Url decode
-						path = HttpUtility.UrlDecode(path);
+						path = Uri.UnescapeDataString(path);
 
 						return (String.IsNullOrEmpty(path))
 						       	? new string[]{}
@@ -565,59 +562,62 @@ namespace Galsatix.WebDAV.Commands
 			foreach (XmlElement system in setProperties)
 			{
 				XmlElement propElement = XmlUtil.GetChildElement(system, "prop");
-				XmlElement propertyElement = propElement != null ? XmlUtil.GetChildElement(propElement) : null;
-				if (propertyElement == null || String.IsNullOrEmpty(propertyElement.LocalName))
+				XmlElement[] propertyElements = propElement != null ? XmlUtil.GetChildElements(propElement) : new XmlElement[0];
+				if (propertyElements.Length == 0)
 				{
 					return false;
 				}
 
-				bool propertUpdated = false;
-
-				// Change last modified and creation time as in live properties.
-				if (StringUtil.IsEqual(XML_DAV_NS, propertyElement.NamespaceURI))
+				foreach (XmlElement propertyElement in propertyElements)
 				{
-					propertUpdated = true;
-					if (StringUtil.IsEqual(LIVE_PROPERTY_CREATION_DATE, propertyElement.LocalName))
-					{
-						resource.Created = DateUtil.ParseISODate(propertyElement.InnerXml);
-					}
-					else if (StringUtil.IsEqual(LIVE_PROPERTY_GETLASTMODIFIED, propertyElement.LocalName))
-					{
-						resource.Modified = DateUtil.ParseISODate(propertyElement.InnerXml);
-					}
-					else
-					{
-						propertUpdated = false;
-					}
-				}
+					bool propertUpdated = false;
 
-				// Try to update resource properties.
-				if (!propertUpdated)
-				{
-					foreach (ResourceProperty resourceProperty in resource.ResourceProperties)
+					// Change last modified and creation time as in live properties.
+					if (StringUtil.IsEqual(XML_DAV_NS, propertyElement.NamespaceURI))
 					{
-						if (StringUtil.IsEqual(resourceProperty.Name, propertyElement.LocalName) &&
-						    StringUtil.IsEqual(resourceProperty.Namespace, propertyElement.NamespaceURI))
+						propertUpdated = true;
+						if (StringUtil.IsEqual(LIVE_PROPERTY_CREATION_DATE, propertyElement.LocalName))
 						{
-							propertUpdated = true;
-							resourceProperty.Value = propertyElement.InnerXml;
+							resource.Created = DateUtil.ParseISODate(propertyElement.InnerXml);
+						}
+						else if (StringUtil.IsEqual(LIVE_PROPERTY_GETLASTMODIFIED, propertyElement.LocalName))
+						{
+							resource.Modified = DateUtil.ParseHttpDate(propertyElement.InnerXml);
+						}
+						else
+						{
+							propertUpdated = false;
 						}
 					}
 
-					// If property does not exist add new.
+					// Try to update resource properties.
 					if (!propertUpdated)
 					{
-						ResourceProperty[] newResourceProperties =
-							new ResourceProperty[resource.ResourceProperties.Length + 1];
-						resource.ResourceProperties.CopyTo(newResourceProperties, 0);
+						foreach (ResourceProperty resourceProperty in resource.ResourceProperties)
+						{
+							if (StringUtil.IsEqual(resourceProperty.Name, propertyElement.LocalName) &&
+							    StringUtil.IsEqual(resourceProperty.Namespace, propertyElement.NamespaceURI))
+							{
+								propertUpdated = true;
+								resourceProperty.Value = propertyElement.InnerXml;
+							}
+						}
 
-						// Add new one.
-						newResourceProperties[resource.ResourceProperties.Length] =
-							new ResourceProperty(propertyElement.LocalName,
-							                     propertyElement.NamespaceURI,
-							                     propertyElement.InnerXml);
+						// If property does not exist add new.
+						if (!propertUpdated)
+						{
+							ResourceProperty[] newResourceProperties =
+								new ResourceProperty[resource.ResourceProperties.Length + 1];
+							resource.ResourceProperties.CopyTo(newResourceProperties, 0);
 
-						resource.ResourceProperties = newResourceProperties;
+							// Add new one.
+							newResourceProperties[resource.ResourceProperties.Length] =
+								new ResourceProperty(propertyElement.LocalName,
+								                     propertyElement.NamespaceURI,
+								                     propertyElement.InnerXml);
+
+							resource.ResourceProperties = newResourceProperties;
+						}
 					}
 				}
 			}
@@ -627,27 +627,30 @@ namespace Galsatix.WebDAV.Commands
 			foreach (XmlElement system in removeProperties)
 			{
 				XmlElement propElement = XmlUtil.GetChildElement(system, "prop");
-				XmlElement propertyElement = propElement != null ? XmlUtil.GetChildElement(propElement) : null;
-				if (propertyElement == null || String.IsNullOrEmpty(propertyElement.LocalName))
+				XmlElement[] propertyElements = propElement != null ? XmlUtil.GetChildElements(propElement) : new XmlElement[0];
+				if (propertyElements.Length == 0)
 				{
 					return false;
 				}
 
-				ArrayList newResourceProperties = new ArrayList();
-				// Get all the properties that should not be removed.
-				for (int i = 0; i < resource.ResourceProperties.Length; i++)
+				foreach (XmlElement propertyElement in propertyElements)
 				{
-					ResourceProperty resourceProperty = resource.ResourceProperties[i];
-					if (!(StringUtil.IsEqual(resourceProperty.Name, propertyElement.LocalName) &&
-					      StringUtil.IsEqual(resourceProperty.Namespace, propertyElement.NamespaceURI)))
+					ArrayList newResourceProperties = new ArrayList();
+					// Get all the properties that should not be removed.
+					for (int i = 0; i < resource.ResourceProperties.Length; i++)
 					{
-						newResourceProperties.Add(resourceProperty);
+						ResourceProperty resourceProperty = resource.ResourceProperties[i];
+						if (!(StringUtil.IsEqual(resourceProperty.Name, propertyElement.LocalName) &&
+						      StringUtil.IsEqual(resourceProperty.Namespace, propertyElement.NamespaceURI)))
+						{
+							newResourceProperties.Add(resourceProperty);
+						}
 					}
-				}
 
-				ResourceProperty[] sendResourceProperties = new ResourceProperty[newResourceProperties.Count];
-				newResourceProperties.CopyTo(sendResourceProperties);
-				resource.ResourceProperties = sendResourceProperties;
+					ResourceProperty[] sendResourceProperties = new ResourceProperty[newResourceProperties.Count];
+					newResourceProperties.CopyTo(sendResourceProperties);
+					resource.ResourceProperties = sendResourceProperties;
+				}
 			}
 
 			return true;

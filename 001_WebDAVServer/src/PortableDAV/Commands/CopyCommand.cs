@@ -31,6 +31,12 @@ namespace Galsatix.WebDAV.Commands
 				return new Response((int)ResponseType.BadRequest);
 			}
 
+			if (DestinationPath.Length > ResourcePath.Length && ArrayUtil.IsEqual(ResourcePath, ArrayUtil.GetSubArray(DestinationPath, 0, ResourcePath.Length)))
+			{
+				// trying to copy a folder into itself
+				return new Response((int)ResponseType.Forbidden);
+			}
+
 			if (Resource == null)
 			{
 				// source doesn't exist

@@ -190,7 +190,7 @@ namespace Galsatix.WebDAV.Commands
 			responseXml.WriteValue(resourceLock.Deep ? "Infinity" : "0");
 			responseXml.WriteEndElement(); // depth
 			responseXml.WriteStartElement("owner", XML_DAV_NS);
-			responseXml.WriteValue(resourceLock.Owner);
+			responseXml.WriteRaw(resourceLock.Owner);
 			responseXml.WriteEndElement(); // owner
 			responseXml.WriteStartElement("timeout", XML_DAV_NS);
 			responseXml.WriteValue("Second-" + resourceLock.Timeout);

@@ -6,7 +6,7 @@ namespace Galsatix.WebDAV.Common
 	{
 		public static string GetHttpDate(DateTime dateTime)
 		{
-			return dateTime.ToString("r");
+			return dateTime.ToUniversalTime().ToString("r");
 		}
 
 		public static string GetISODate(DateTime dateTime)
@@ -17,6 +17,11 @@ namespace Galsatix.WebDAV.Common
 		public static DateTime ParseISODate(string date)
 		{
 			return DateTime.ParseExact(date, "s", null).ToLocalTime();
+		}
+
+		public static DateTime ParseHttpDate(string date)
+		{
+			return DateTime.ParseExact(date, "r", null).ToLocalTime();
 		}
 	}
 }

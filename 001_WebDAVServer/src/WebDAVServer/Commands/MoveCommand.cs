@@ -20,6 +20,9 @@ namespace Galsatix.WebDAV.Commands
 			// destination can't be root
 			if (DestinationPath.Length == 0) return new Response(400);
 
+			// destination must not be inside resource
+			if (DestinationPath.Length > ResourcePath.Length && ArrayUtil.IsEqual(ResourcePath, ArrayUtil.GetSubArray(DestinationPath, 0, ResourcePath.Length))) return new Response(403);
+
 			// resource must NOT be locked
 			if (IsLocked(this.Resource)) return new Response(423);
 

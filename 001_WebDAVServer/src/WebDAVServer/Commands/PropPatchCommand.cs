@@ -10,6 +10,9 @@ namespace Galsatix.WebDAV.Commands
 			Resource res = this.Resource;
 			if (res == null) return new Response(404);
 
+			// check update access
+			if (!WebDAVEngine.HasResourceAccess(HttpContext, res, ResourceAccess.Update)) return new Response(403);
+
 			// check lock
 			if (IsLocked(this.Resource)) return new Response(423);
 

@@ -57,7 +57,7 @@ namespace Galsatix.WebDAV.Commands
 			byte[] requestContent = IOUtil.ReadBytesFromStream(HttpRequest.InputStream);
 			res.Content = requestContent;
 			WebDAVEngine.UpdateResource(res);
-			return new Response(201);
+			return new Response(orgRes != null ? 204 : 201);
 		}
 	}
 }

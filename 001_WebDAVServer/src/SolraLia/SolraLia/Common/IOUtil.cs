@@ -44,10 +44,7 @@ namespace Galsatix.WebDAV.Common
 			AssertionUtil.AssertNotNull(stream, "A stream is required.");
 			AssertionUtil.Assert(stream.CanWrite, "A writeable stream is required.");
 
-            using (BinaryWriter writer = new BinaryWriter(stream))
-            {
-                writer.Write(content);
-            }
+			stream.Write(content, 0, content.Length);
 		}
 
 		#endregion
