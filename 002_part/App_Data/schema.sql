@@ -1,7 +1,7 @@
 -- The tables that SqlWebDAVEngine reads and writes.
 create table resource (
-	pathid int not null primary key,
-	parentpathid int null,
+	pathid nvarchar(450) not null primary key,
+	parentpathid nvarchar(450) null,
 	isfolder bit not null,
 	name nvarchar(255) not null,
 	created datetime not null,
@@ -9,20 +9,20 @@ create table resource (
 );
 
 create table resourcecontent (
-	pathid int not null primary key,
+	pathid nvarchar(450) not null primary key,
 	content image not null,
 	contenttype nvarchar(255) not null
 );
 
 create table resourceproperty (
-	pathid int not null,
+	pathid nvarchar(450) not null,
 	name nvarchar(255) not null,
 	namespace nvarchar(255) not null,
 	value ntext null
 );
 
 create table resourcelock (
-	pathid int not null,
+	pathid nvarchar(450) not null,
 	token nvarchar(255) not null,
 	owner ntext not null,
 	timeout int not null,

@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Configuration;
 using System.Collections;
 using System.Threading;
+using System.Transactions;
 using System.Web;
 
 using Galsatix.WebDAV;
@@ -15,7 +16,7 @@ namespace SqlWebDAV
 		{
 			Resource resource = null;
 			// get the resource
-			int pathId = GetPathId(resourcePath);
+			string pathId = GetPathId(resourcePath);
 
 			using (SqlConnection cn = new SqlConnection(
 				ConfigurationManager.ConnectionStrings["WebDAVSqlServer"].ConnectionString))
@@ -88,11 +89,13 @@ namespace SqlWebDAV
 						cmd4.Parameters.Add(new SqlParameter("@pathid", pathId));
 						using (SqlDataReader r = cmd4.ExecuteReader())
 						{
-							r.Read();
-							((FileResource)resource).ContentType = r.GetString(1);
+							if (r.Read())
+							{
+								((FileResource)resource).ContentType = r.GetString(1);
 
-							((FileResource)resource).Content = new byte[r.GetBytes(0, 0, null, 0, Int32.MaxValue)];
-							r.GetBytes(0, 0, ((FileResource)resource).Content, 0, ((FileResource)resource).Content.Length);
+								((FileResource)resource).Content = new byte[r.GetBytes(0, 0, null, 0, Int32.MaxValue)];
+								r.GetBytes(0, 0, ((FileResource)resource).Content, 0, ((FileResource)resource).Content.Length);
+							}
 						}
 					}
 				}
@@ -101,11 +104,12 @@ namespace SqlWebDAV
 		}
 		public override void UpdateResource(Resource resource)
 		{
-			int pathId = GetPathId(resource.ResourcePath);
-			int? parentPathId = GetParentPathId(resource.ResourcePath);
+			string pathId = GetPathId(resource.ResourcePath);
+			string parentPathId = GetParentPathId(resource.ResourcePath);
 
 			using (SqlConnection cn = new SqlConnection(
 				ConfigurationManager.ConnectionStrings["WebDAVSqlServer"].ConnectionString))
+			using (TransactionScope scope = new TransactionScope())
 			{
 
 				cn.Open();
@@ -123,7 +127,7 @@ namespace SqlWebDAV
 				cmd2.Parameters.Add(new SqlParameter("@pathid", pathId));
 
 				//Quick way of checking for dbNull
-				if (parentPathId.HasValue == true)
+				if (parentPathId != null)
 				{
 					cmd2.Parameters.Add(new SqlParameter("@parentpathid", parentPathId));
 				}
@@ -182,11 +186,12 @@ namespace SqlWebDAV
 
 					cmd6.ExecuteNonQuery();
 				}
+				scope.Complete();
 			}
 		}
 		public override void DeleteResource(Resource resource)
 		{
-			int pathId = GetPathId(resource.ResourcePath);
+			string pathId = GetPathId(resource.ResourcePath);
 
 			using (SqlConnection cn = new SqlConnection(
 				ConfigurationManager.ConnectionStrings["WebDAVSqlServer"].ConnectionString))
@@ -217,7 +222,7 @@ namespace SqlWebDAV
 		}
 		public override ResourceLock[] GetLocks(string[] resourcePath)
 		{
-			int pathId = GetPathId(resourcePath);
+			string pathId = GetPathId(resourcePath);
 
 			using (SqlConnection cn = new SqlConnection(
 				ConfigurationManager.ConnectionStrings["WebDAVSqlServer"].ConnectionString))
@@ -246,6 +251,7 @@ namespace SqlWebDAV
 		{
 			using (SqlConnection cn = new SqlConnection(
 				ConfigurationManager.ConnectionStrings["WebDAVSqlServer"].ConnectionString))
+			using (TransactionScope scope = new TransactionScope())
 			{
 				cn.Open();
 
@@ -269,6 +275,7 @@ namespace SqlWebDAV
 				cmd2.Parameters.Add(new SqlParameter("@expires", resourceLock.Expires));
 
 				cmd2.ExecuteNonQuery();
+				scope.Complete();
 			}
 		}
 		public override void DeleteLock(ResourceLock resourceLock)
@@ -286,11 +293,11 @@ namespace SqlWebDAV
 				cmd.ExecuteNonQuery();
 			}
 		}
-		private int GetPathId(string[] resourcePath)
+		private string GetPathId(string[] resourcePath)
 		{
-			return String.Join("/", resourcePath).GetHashCode();
+			return String.Join("/", resourcePath);
 		}
-		private int? GetParentPathId(string[] resourcePath)
+		private string GetParentPathId(string[] resourcePath)
 		{
 			if (resourcePath == null || resourcePath.Length == 0)
 				return null;

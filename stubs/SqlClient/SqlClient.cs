@@ -1,6 +1,7 @@
 // Stand-in for SQL Server's client (System.Data.SqlClient), which can't be had here: only the members that
 // SqlWebDAVEngine calls. Each command's SQL is handed on unchanged to SQLite through Mono's provider
-// Mono.Data.Sqlite, which machine.config registers for DbProviderFactories.
+// Mono.Data.Sqlite, which machine.config registers for DbProviderFactories. A connection opened inside a
+// TransactionScope joins it, as Mono.Data.Sqlite's connections do.
 using System;
 using System.Data.Common;
 
