@@ -19,8 +19,6 @@ namespace Galsatix.WebDAV.Commands
 	{
 		#region private members section
 
-		#region private members section
-
 		/// <summary>
 		/// The Http Context.
 		/// </summary>
@@ -35,8 +33,6 @@ namespace Galsatix.WebDAV.Commands
 		/// List of resources.
 		/// </summary>
 		private Resource[] resources;
-		#endregion
-
 		#endregion
 
 
@@ -293,7 +289,7 @@ namespace Galsatix.WebDAV.Commands
 			get
 			{
 				string overwrite = HttpRequest.Headers["overwrite"];
-				return (StringUtil.IsNullOrEmpty(overwrite) || StringUtil.IsEqual("T", overwrite)) ? true : false;
+				return StringUtil.IsNullOrEmpty(overwrite) || StringUtil.IsEqual("T", overwrite);
 			}
 		}
 
@@ -396,7 +392,7 @@ namespace Galsatix.WebDAV.Commands
 			AssertionUtil.AssertNotNull(folderResource, "A folderResource is required.");
 			AssertionUtil.AssertNotNull(resources, "A resources is required.");
 
-			if ("0".Equals(Depth))
+			if (DEPTH_0.Equals(Depth))
 				return;
 
 			foreach (string member in folderResource.Members)
@@ -527,17 +523,17 @@ namespace Galsatix.WebDAV.Commands
 
 				if (memberResource is FolderResource)
 				{
-					Resource[] members2 = GetLockedMembers((FolderResource)memberResource);
-					foreach (Resource member2 in members2)
+					Resource[] lockedDescendants = GetLockedMembers((FolderResource)memberResource);
+					foreach (Resource lockedDescendant in lockedDescendants)
 					{
-						resources.Add(member2);
+						resources.Add(lockedDescendant);
 					}
 				}
 			}
-			Resource[] resources1 = new Resource[resources.Count];
-			resources.CopyTo(resources1);
+			Resource[] lockedMembers = new Resource[resources.Count];
+			resources.CopyTo(lockedMembers);
 			return
-				resources1;
+				lockedMembers;
 		}
 
 		/// <summary>
@@ -559,9 +555,9 @@ namespace Galsatix.WebDAV.Commands
 
 			// Get list of properties to add.
 			XmlElement[] setProperties = XmlUtil.GetChildElements(root, "set");
-			foreach (XmlElement system in setProperties)
+			foreach (XmlElement setElement in setProperties)
 			{
-				XmlElement propElement = XmlUtil.GetChildElement(system, "prop");
+				XmlElement propElement = XmlUtil.GetChildElement(setElement, "prop");
 				XmlElement[] propertyElements = propElement != null ? XmlUtil.GetChildElements(propElement) : new XmlElement[0];
 				if (propertyElements.Length == 0)
 				{
@@ -570,12 +566,12 @@ namespace Galsatix.WebDAV.Commands
 
 				foreach (XmlElement propertyElement in propertyElements)
 				{
-					bool propertUpdated = false;
+					bool propertyUpdated = false;
 
 					// Change last modified and creation time as in live properties.
 					if (StringUtil.IsEqual(XML_DAV_NS, propertyElement.NamespaceURI))
 					{
-						propertUpdated = true;
+						propertyUpdated = true;
 						if (StringUtil.IsEqual(LIVE_PROPERTY_CREATION_DATE, propertyElement.LocalName))
 						{
 							resource.Created = DateUtil.ParseISODate(propertyElement.InnerXml);
@@ -586,25 +582,25 @@ namespace Galsatix.WebDAV.Commands
 						}
 						else
 						{
-							propertUpdated = false;
+							propertyUpdated = false;
 						}
 					}
 
 					// Try to update resource properties.
-					if (!propertUpdated)
+					if (!propertyUpdated)
 					{
 						foreach (ResourceProperty resourceProperty in resource.ResourceProperties)
 						{
 							if (StringUtil.IsEqual(resourceProperty.Name, propertyElement.LocalName) &&
 							    StringUtil.IsEqual(resourceProperty.Namespace, propertyElement.NamespaceURI))
 							{
-								propertUpdated = true;
+								propertyUpdated = true;
 								resourceProperty.Value = propertyElement.InnerXml;
 							}
 						}
 
 						// If property does not exist add new.
-						if (!propertUpdated)
+						if (!propertyUpdated)
 						{
 							ResourceProperty[] newResourceProperties =
 								new ResourceProperty[resource.ResourceProperties.Length + 1];
@@ -624,9 +620,9 @@ namespace Galsatix.WebDAV.Commands
 
 			// Get list of properties to remove.
 			XmlElement[] removeProperties = XmlUtil.GetChildElements(root, "remove");
-			foreach (XmlElement system in removeProperties)
+			foreach (XmlElement removeElement in removeProperties)
 			{
-				XmlElement propElement = XmlUtil.GetChildElement(system, "prop");
+				XmlElement propElement = XmlUtil.GetChildElement(removeElement, "prop");
 				XmlElement[] propertyElements = propElement != null ? XmlUtil.GetChildElements(propElement) : new XmlElement[0];
 				if (propertyElements.Length == 0)
 				{

@@ -54,7 +54,7 @@ namespace Galsatix.WebDAV.Commands
 				}
 				if (resourceLock == null)
 				{
-					// No lock has token specified witch means you are trying to lock a resource with a lock token of another resource
+					// No lock has token specified which means you are trying to lock a resource with a lock token of another resource
 					return new Response((int)ResponseType.PreconditionFailed);
 				}
 				if (!ArrayUtil.ArrayContainsValue(LockTokens,resourceLock.Token))
@@ -71,16 +71,12 @@ namespace Galsatix.WebDAV.Commands
 				                      	? XmlUtil.GetChildElement(lockTypeElement, "write")
 				                      	: null;
 				XmlElement lockScopeElement =
-					lockInfo != null
-						? XmlUtil.GetChildElement(lockInfo, "lockscope")
-						: null;
+					XmlUtil.GetChildElement(lockInfo, "lockscope");
 				XmlElement lockScope = lockScopeElement != null
 				                       	? XmlUtil.GetChildElement(lockScopeElement, "exclusive")
 				                       	: null;
 				XmlElement ownerElement =
-					lockInfo != null
-						? XmlUtil.GetChildElement(lockInfo, "owner")
-						: null;
+					XmlUtil.GetChildElement(lockInfo, "owner");
 				string owner = ownerElement != null
 				               	? ownerElement.InnerXml
 				               	: null;
@@ -166,8 +162,8 @@ namespace Galsatix.WebDAV.Commands
 				resourceLock = new ResourceLock(ResourcePath,
 				                                       Guid.NewGuid().ToString(),
 				                                       owner,
-				                                       DEPTH_INFINITY.Equals(Depth) ? true : false,
-				                                       !(lockScope == null),
+				                                       DEPTH_INFINITY.Equals(Depth),
+				                                       lockScope != null,
 				                                       timeout,
 				                                       DateTime.Now.AddSeconds(timeout));
 			}
@@ -214,7 +210,7 @@ namespace Galsatix.WebDAV.Commands
 		#endregion
 
 		#region private member section
-		private const Int64 MAX_EXPIRY_SECONDS = ((Int64)5 * (Int64)24 * (Int64)60 * (Int64)60); // seconds in 5 days - Class 2 of WebDAV spec supports an infinite value			
+		private const Int64 MAX_EXPIRY_SECONDS = 5 * 24 * 60 * 60; // seconds in 5 days - Class 2 of WebDAV spec supports an infinite value			
 		#endregion
 
 	}

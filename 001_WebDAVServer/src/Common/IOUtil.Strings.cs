@@ -14,8 +14,7 @@ namespace Galsatix.WebDAV.Common
 		{
 			AssertionUtil.AssertNotNull(inputStream, "An inputStream is required.");
 			StreamReader reader = encoding == null ? new StreamReader(inputStream) : new StreamReader(inputStream, encoding);
-			string str = reader.ReadToEnd();
-			return str;
+			return reader.ReadToEnd();
 		}
 
 		public static void WriteStringToStream(Stream outputStream, string str)

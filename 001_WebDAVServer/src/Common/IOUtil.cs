@@ -24,13 +24,13 @@ namespace Galsatix.WebDAV.Common
 			// max. buffer size is 32KB
 			byte[] buffer = new byte[32 * 1024];
 			int read;
-			using (MemoryStream bufferdStream = new MemoryStream())
+			using (MemoryStream bufferedStream = new MemoryStream())
 			{
 				while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
 				{
-					bufferdStream.Write(buffer, 0, read);
+					bufferedStream.Write(buffer, 0, read);
 				}
-				return bufferdStream.ToArray();
+				return bufferedStream.ToArray();
 			}
 		}
 
