@@ -8,31 +8,31 @@ namespace Galsatix.WebDAV.Commands
         public override Response ExecuteCommand()
 		{
 			// not allowed to create new root folder
-			if (ResourcePath.Length == 0) return new Response(403);
+			if (ResourcePath.Length == 0) return new Response((int)ResponseType.Forbidden);
 
 			if (ResourcePath.Length > 1)
 			{
 				string[] parentPath = ArrayUtil.GetSubArray(ResourcePath, 0, ResourcePath.Length - 1);
-				Resource r = WebDAVEngine.GetResource(parentPath);
+				Resource parent = WebDAVEngine.GetResource(parentPath);
 				// parent resource must exist
-				if (r == null) return new Response(409);
+				if (parent == null) return new Response((int)ResponseType.Conflict);
 			}
 			// resource must not already exist
-			Resource res = WebDAVEngine.GetResource(ResourcePath);
-			if (res != null) return new Response(405);
+			Resource existing = WebDAVEngine.GetResource(ResourcePath);
+			if (existing != null) return new Response(HttpUtil.HTTP_STATUS_CODE_NOTALLOWED);
 
 			// create the resource
-			FolderResource parentFld = new FolderResource(ResourcePath, DateTime.Now, DateTime.Now, null, null);
-			if (IsLocked(parentFld)) return new Response(423);
+			FolderResource folder = new FolderResource(ResourcePath, DateTime.Now, DateTime.Now, null, null);
+			if (IsLocked(folder)) return new Response((int)ResponseType.Locked);
 			string requestContent = IOUtil.ReadStringFromStream(HttpRequest.InputStream);
-			if (!StringUtil.IsNullOrEmpty(requestContent) && !SetResourceProperties(parentFld, requestContent))
+			if (!StringUtil.IsNullOrEmpty(requestContent) && !SetResourceProperties(folder, requestContent))
 			{
-				return new Response(415);
+				return new Response(HttpUtil.HTTP_STATUS_CODE_UNSUPPORTEDMEDIATYPE);
 			}
 			else
 			{
-				WebDAVEngine.UpdateResource(parentFld);
-				return new Response(201);
+				WebDAVEngine.UpdateResource(folder);
+				return new Response((int)ResponseType.Created);
 			}
 		}
 	}

@@ -5,7 +5,7 @@ namespace Galsatix.WebDAV.Commands
         public override Response ExecuteCommand()
         {
 			HttpResponse.AddHeader("Allow", "OPTIONS, GET, HEAD, DELETE, TRACE, PROPFIND, PROPPATCH, COPY, MOVE, PUT, LOCK, UNLOCK");
-            return new Response(200);
+            return new Response((int)ResponseType.OK);
         }
 	}
 }

@@ -10,16 +10,16 @@ namespace Galsatix.WebDAV.Commands
 		public override Response ExecuteCommand()
 		{
 			// resource must exist
-            if (this.Resource == null) return new Response(404);
+            if (this.Resource == null) return new Response((int)ResponseType.NotFound);
 
 			XmlElement propfind = null;
 			string requestContent = IOUtil.ReadStringFromStream(HttpRequest.InputStream);
 			if (!StringUtil.IsNullOrEmpty(requestContent))
 			{
 				propfind = XmlUtil.ParseXml(requestContent);
-				if (propfind == null) return new Response(400);
+				if (propfind == null) return new Response((int)ResponseType.BadRequest);
 			}
-			XmlElement allprops = propfind != null ? XmlUtil.GetChildElement(propfind, "propname") : null;
+			XmlElement propname = propfind != null ? XmlUtil.GetChildElement(propfind, "propname") : null;
 			XmlElement prop = propfind != null ? XmlUtil.GetChildElement(propfind, "prop") : null;
 			XmlElement[] properties = prop != null ? XmlUtil.GetChildElements(prop) : null;
 
@@ -85,29 +85,29 @@ namespace Galsatix.WebDAV.Commands
 				// write properties to response
 				foreach (ResourceProperty property in props)
 				{
-					if (allprops != null) xw.WriteElementString(property.Name, property.Namespace, null);
+					if (propname != null) xw.WriteElementString(property.Name, property.Namespace, null);
 					else
 					{
 						// name not asked for, skip it
 						if (properties != null)
 						{
-							bool skipIt = false;
+							bool requested = false;
 							foreach (XmlElement element in properties)
 							{
 								if (StringUtil.IsEqual(property.Name, element.LocalName) && StringUtil.IsEqual(property.Namespace, element.NamespaceURI))
 								{
-									skipIt = true;
+									requested = true;
 									break;
 								}
 							}
-							if (!skipIt) continue;
+							if (!requested) continue;
 						}
 												
 						WritePropertyXml(xw, property);
 					}
 				}
 				xw.WriteEndElement();
-				xw.WriteElementString("status", XML_DAV_NS, "HTTP/1.1 " + HttpUtil.GetHttpStatusMessage(200));
+				xw.WriteElementString("status", XML_DAV_NS, "HTTP/1.1 " + HttpUtil.GetHttpStatusMessage((int)ResponseType.OK));
 				xw.WriteEndElement();
 				xw.WriteEndElement();
 			}
@@ -117,7 +117,7 @@ namespace Galsatix.WebDAV.Commands
 			HttpResponse.ContentType = "text/xml; charset=\"utf-8\"";
 			IOUtil.WriteStringToStream(HttpResponse.OutputStream, writer.ToString());
 			
-			return new Response(207);
+			return new Response((int)ResponseType.MultiStatus);
 		}
 		
 		private void WritePropertyXml(XmlTextWriter xw, ResourceProperty property)

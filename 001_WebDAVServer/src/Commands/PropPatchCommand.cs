@@ -8,22 +8,22 @@ namespace Galsatix.WebDAV.Commands
 		{
 			// resource must exist
 			Resource res = this.Resource;
-			if (res == null) return new Response(404);
+			if (res == null) return new Response((int)ResponseType.NotFound);
 
 			// check update access
-			if (!WebDAVEngine.HasResourceAccess(HttpContext, res, ResourceAccess.Update)) return new Response(403);
+			if (!WebDAVEngine.HasResourceAccess(HttpContext, res, ResourceAccess.Update)) return new Response((int)ResponseType.Forbidden);
 
 			// check lock
-			if (IsLocked(this.Resource)) return new Response(423);
+			if (IsLocked(this.Resource)) return new Response((int)ResponseType.Locked);
 
 			// continue?
-			if (ContinueRequired) return new Response(100);
+			if (ContinueRequired) return new Response(HttpUtil.HTTP_STATUS_CODE_CONTINUE);
 			
 			// set properties
 			string requestContent = IOUtil.ReadStringFromStream(HttpRequest.InputStream);
-			if (StringUtil.IsNullOrEmpty(requestContent) || !SetResourceProperties(res, requestContent)) return new Response(400);
+			if (StringUtil.IsNullOrEmpty(requestContent) || !SetResourceProperties(res, requestContent)) return new Response((int)ResponseType.BadRequest);
 			WebDAVEngine.UpdateResource(res);
-			return new Response(200);
+			return new Response((int)ResponseType.OK);
 		}
 	}
 }

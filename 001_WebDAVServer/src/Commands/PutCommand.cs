@@ -8,7 +8,7 @@ namespace Galsatix.WebDAV.Commands
         public override Response ExecuteCommand()
 		{
 			// resource path needs at least one element
-			if (ResourcePath.Length == 0) return new Response(400);
+			if (ResourcePath.Length == 0) return new Response((int)ResponseType.BadRequest);
 
 			// parent resource must exist
 			if (ResourcePath.Length > 1)
@@ -17,11 +17,11 @@ namespace Galsatix.WebDAV.Commands
 				string[] parentPath = ArrayUtil.GetSubArray(ResourcePath, 0, ResourcePath.Length - 1);
 				Resource parent = WebDAVEngine.GetResource(parentPath);
 				// resource needs parent folder
-				if (parent == null) return new Response(409);
+				if (parent == null) return new Response((int)ResponseType.Conflict);
 			}
 
 			// continue?
-			if (ContinueRequired) return new Response(100);
+			if (ContinueRequired) return new Response(HttpUtil.HTTP_STATUS_CODE_CONTINUE);
 
 			// resource can be directory
 			FileResource res = null;
@@ -33,13 +33,13 @@ namespace Galsatix.WebDAV.Commands
 				// will be file resource because resource is not folder
 				res = orgRes as FileResource;
 				// resource can not be folder resource
-				if (res == null) return new Response(400);
+				if (res == null) return new Response((int)ResponseType.BadRequest);
 
 				res.ContentType = ContentType;
 				res.Modified = DateTime.Now;
 
 				// check overwrite access
-				if (!WebDAVEngine.HasResourceAccess(HttpContext, res, ResourceAccess.Update)) return new Response(403);
+				if (!WebDAVEngine.HasResourceAccess(HttpContext, res, ResourceAccess.Update)) return new Response((int)ResponseType.Forbidden);
 			}
 			// file resource does not exist, create file
 			else
@@ -47,17 +47,16 @@ namespace Galsatix.WebDAV.Commands
 				res = new FileResource(ResourcePath, DateTime.Now, DateTime.Now, null, ContentType, null);
 
 				// check create access
-				if (!WebDAVEngine.HasResourceAccess(HttpContext, res, ResourceAccess.Create)) return new Response(403);
+				if (!WebDAVEngine.HasResourceAccess(HttpContext, res, ResourceAccess.Create)) return new Response((int)ResponseType.Forbidden);
 			}
 
 			// resource MUST not be locked
-			if (IsLocked(res)) return new Response(423);
+			if (IsLocked(res)) return new Response((int)ResponseType.Locked);
 
 			// update resource
-			byte[] requestContent = IOUtil.ReadBytesFromStream(HttpRequest.InputStream);
-			res.Content = requestContent;
+			res.Content = IOUtil.ReadBytesFromStream(HttpRequest.InputStream);
 			WebDAVEngine.UpdateResource(res);
-			return new Response(orgRes != null ? 204 : 201);
+			return new Response(orgRes != null ? (int)ResponseType.NoContent : (int)ResponseType.Created);
 		}
 	}
 }

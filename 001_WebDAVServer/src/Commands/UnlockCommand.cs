@@ -16,10 +16,10 @@ namespace Galsatix.WebDAV.Commands
 				if (match.Success) token = match.Groups["token"].Value;
 			}
 			// lock token must be set
-			if (token == null) return new Response(400);
+			if (token == null) return new Response((int)ResponseType.BadRequest);
 
 			// resource must exist
-			if (this.Resource == null) return new Response(404);
+			if (this.Resource == null) return new Response((int)ResponseType.NotFound);
 
 			// resource must be locked
 			bool locked = false;
@@ -36,9 +36,9 @@ namespace Galsatix.WebDAV.Commands
 			}
 
 			// resource is not locked by given lock token
-			if (!locked) return new Response(412);
+			if (!locked) return new Response((int)ResponseType.PreconditionFailed);
             
-            return new Response(204);
+            return new Response((int)ResponseType.NoContent);
         }
 	}
 }

@@ -10,7 +10,7 @@ namespace Galsatix.WebDAV.Common
 	internal partial class HttpUtil
 	{
 		#region http status codes
-		public const int HTTP_STATUS_CODE_CONINUE = 100;
+		public const int HTTP_STATUS_CODE_CONTINUE = 100;
 		public const int HTTP_STATUS_CODE_PROCESSING = 102;
 		public const int HTTP_STATUS_CODE_OK = 200;
 		public const int HTTP_STATUS_CODE_CREATED = 201;
@@ -36,7 +36,7 @@ namespace Galsatix.WebDAV.Common
 		static HttpUtil()
 		{
 			// setup http statuses
-			statusMessages.Add(HTTP_STATUS_CODE_CONINUE, "Continue");
+			statusMessages.Add(HTTP_STATUS_CODE_CONTINUE, "Continue");
 			statusMessages.Add(HTTP_STATUS_CODE_PROCESSING, "Processing");
 			statusMessages.Add(HTTP_STATUS_CODE_OK, "Ok");
 			statusMessages.Add(HTTP_STATUS_CODE_CREATED, "Created");
