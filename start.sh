@@ -1,10 +1,10 @@
 #!/usr/bin/env bash
-# Serves the web application 002_part (SqlWebDAV) at http://127.0.0.1:$PORT/ (8080 unless PORT is set):
+# Serves the web application SqlWebDAV at http://127.0.0.1:$PORT/ (8080 unless PORT is set):
 # fastcgi-mono-server4 on 127.0.0.1:$FASTCGI_PORT (9000) behind nginx. Creates the database
-# 002_part/App_Data/webdav.db from 002_part/App_Data/schema.sql when it is missing. Build first (README).
+# SqlWebDAV/App_Data/webdav.db from SqlWebDAV/App_Data/schema.sql when it is missing. Build first (README).
 set -e
 root=$(cd "$(dirname "$0")" && pwd)
-app=$root/002_part
+app=$root/SqlWebDAV
 port=${PORT:-8080}
 fastcgi_port=${FASTCGI_PORT:-9000}
 [ -f "$app/App_Data/webdav.db" ] || sqlite3 "$app/App_Data/webdav.db" < "$app/App_Data/schema.sql"
